@@ -6,6 +6,18 @@ namespace MireLio
     /// <summary>
     /// Fixed-size list of strings shown on the device display.
     /// </summary>
+    /// <summary>
+    /// One string shown on the device display, with its alignment and font size.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, Pack = 4, CharSet = CharSet.Unicode)]
+    public struct DisplayString
+    {
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 64)]
+        public string Str;
+        public AlignType Align;
+        public int DisplayWidth;
+    }
+
     [StructLayout(LayoutKind.Sequential, Pack = 4)]
     public struct DisplayStringList
     {

@@ -14,11 +14,27 @@ using MireLio;
 
 namespace MireLio
 {
+    //初始化
+    public class ZENRINEXSignRequestData_InitialDevice
+    {
+        public string Func { get; set; }
+        public string id { get; set; }
+        public string width { get; set; }
+        public string height { get; set; }
+    }
     //重置
     public class ZENRINEXSignRequestData_UnInitialDevice
     {
         public string Func { get; set; }
         public string id { get; set; }
+    }
+    //设置笔色
+    public class ZENRINEXSignRequestData_SetPenColor
+    {
+        public string Func { get; set; }
+        public string R { get; set; }
+        public string G { get; set; }
+        public string B { get; set; }
     }
     //设置笔宽
     public class ZENRINEXSignRequestData_SetPenWidth
@@ -64,6 +80,25 @@ namespace MireLio
     {
         public string Func { get; set; }
         public string type { get; set; }
+    }
+    //解码原始数据
+    public class ZENRINEXSignRequestData_Decode
+    {
+        public string Func { get; set; }
+        public string type { get; set; }
+        public string encodeContent { get; set; }
+        public string path { get; set; }
+    }
+    //设置指纹图像显示位置
+    public class ZENRINEXSignRequestData_SetDisplayedFPImageAt
+    {
+        public string Func { get; set; }
+        public string canvasWidth { get; set; }
+        public string canvasHeight { get; set; }
+        public string left { get; set; }
+        public string top { get; set; }
+        public string width { get; set; }
+        public string height { get; set; }
     }
     //获取指纹数据
     public class ZENRINEXSignRequestData_GetFingerPrintImage
