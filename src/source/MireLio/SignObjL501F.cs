@@ -205,6 +205,11 @@ namespace MireLio
             PPL501F_SetPenStyle(DEVICE_TYPE_ID.PPL501F_DEVICE, (uint)style);
         }
 
+        public override void SetPenColor(int R, int G, int B)
+        {
+            PPL501F_SetPenColor(DEVICE_TYPE_ID.PPL501F_DEVICE, (uint)R, (uint)G, (uint)B);
+        }
+
         public override string SaveDeviceData(string path, int index)
         {
             StringBuilder myPath = new StringBuilder();
