@@ -4,9 +4,6 @@ using System.Runtime.InteropServices;
 namespace MireLio
 {
     /// <summary>
-    /// Fixed-size list of strings shown on the device display.
-    /// </summary>
-    /// <summary>
     /// One string shown on the device display, with its alignment and font size.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Pack = 4, CharSet = CharSet.Unicode)]
@@ -18,6 +15,9 @@ namespace MireLio
         public int DisplayWidth;
     }
 
+    /// <summary>
+    /// Fixed-size list of strings shown on the device display.
+    /// </summary>
     [StructLayout(LayoutKind.Sequential, Pack = 4)]
     public struct DisplayStringList
     {
