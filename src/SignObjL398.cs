@@ -500,8 +500,8 @@ namespace MireLio
             DebugWriter.WriteLog("VersionID() : enter...");
             StringBuilder s = new StringBuilder();
             PPL398_GetHWVersionID(DEVICE_TYPE_ID.PPL398_DEVICE, s);
-            DebugWriter.WriteLog($"VersionID() : strRes = {s.ToString().Substring(0, 8)}");
-            return s.ToString().Substring(0, 8);
+            DebugWriter.WriteLog($"VersionID() : strRes = {s.ToString().Substring(0, Math.Min(s.Length, 8))}");
+            return s.ToString().Substring(0, Math.Min(s.Length, 8));
         }
 
         public override string PenID()
@@ -518,8 +518,8 @@ namespace MireLio
             DebugWriter.WriteLog("PadID() : enter...");
             StringBuilder s = new StringBuilder(11);
             PPL398_GetHWPadID(DEVICE_TYPE_ID.PPL398_DEVICE, s);
-            DebugWriter.WriteLog($"PadID() : strRes = {s.ToString().Substring(0, 10)}");
-            return s.ToString().Substring(0, 10);
+            DebugWriter.WriteLog($"PadID() : strRes = {s.ToString().Substring(0, Math.Min(s.Length, 10))}");
+            return s.ToString().Substring(0, Math.Min(s.Length, 10));
         }
 
         public override void DisplayDeviceInfoInLCD(bool bShow)

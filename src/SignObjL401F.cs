@@ -488,7 +488,7 @@ namespace MireLio
         {
             StringBuilder versionID = new StringBuilder();
             int result = PPL401F_GetHWVersionID(DEVICE_TYPE_ID.PPL401F_DEVICE, versionID);
-            return versionID.ToString().Substring(0, 8);
+            return versionID.ToString().Substring(0, Math.Min(versionID.Length, 8));
         }
 
         public override string PenID() 
@@ -504,7 +504,7 @@ namespace MireLio
         {
             StringBuilder hwPadID = new StringBuilder(10 + 1);
             int result = PPL401F_GetHWPadID(DEVICE_TYPE_ID.PPL401F_DEVICE, hwPadID);
-            return hwPadID.ToString().Substring(0, 10);
+            return hwPadID.ToString().Substring(0, Math.Min(hwPadID.Length, 10));
         }
 
         public override int GetDeviceConfirmOrCancelKeyStatus()

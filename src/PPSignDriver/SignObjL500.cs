@@ -514,7 +514,7 @@ namespace MireLio
         {
             StringBuilder version = new StringBuilder();
             PPL500_GetHWVersionID(DEVICE_TYPE_ID.PPL500_DEVICE, version);
-            return version.ToString().Substring(0, 8);
+            return version.ToString().Substring(0, Math.Min(version.Length, 8));
         }
 
         /// <summary>
@@ -537,7 +537,7 @@ namespace MireLio
         {
             StringBuilder padID = new StringBuilder(11);
             PPL500_GetHWPadID(DEVICE_TYPE_ID.PPL500_DEVICE, padID);
-            return padID.ToString().Substring(0, 10);
+            return padID.ToString().Substring(0, Math.Min(padID.Length, 10));
         }
 
         // bShow = false : show boot-logo on left-bottom LCD screen

@@ -494,7 +494,7 @@ static char *fp_feature_base64(int id)
     EXPORT int P##_InitialDevice(int id, void *hWnd, int x, int y, int w, int h) { return initial_device(id, w, h); }    \
     EXPORT void *P##_UnInitialDevice(int id) { return uninitial_device(id); }                                             \
     EXPORT int P##_getDeviceInfo(int id, int index, void *out) { return device_info(#P " stand-in", id, index, out); }   \
-    EXPORT int P##_GetHWPadID(int id, char *padID) { snprintf(padID, 11, "PAD%07d", id); return 0; }                     \
+    EXPORT int P##_GetHWPadID(int id, char *padID) { if (!get(id)) return -1; snprintf(padID, 11, "PAD%07d", id); return 0; } \
     EXPORT int P##_GetTotalPacketsNumber(int id) { device *d = get(id); return d ? d->npts : 0; }                         \
     EXPORT int P##_getPackets(int id, packets *p) { return get_packets(id, p); }                                          \
     EXPORT char *P##_GetInkPointTime(int id, int index) { return ink_point_time(id, index); }                            \
@@ -517,7 +517,7 @@ static char *fp_feature_base64(int id)
 #define IDS(P)                                                                                                            \
     EXPORT int P##_GetHWPenID(int id, char *buffer, unsigned len, unsigned *idLen)                                        \
     { snprintf(buffer, len, "PEN%06d", id); *idLen = strlen(buffer); return 0; }                                         \
-    EXPORT int P##_GetHWVersionID(int id, char *version) { snprintf(version, 9, "VER%05d", id); return 0; }
+    EXPORT int P##_GetHWVersionID(int id, char *version) { if (!get(id)) return -1; snprintf(version, 9, "VER%05d", id); return 0; }
 
 #define STATUS_AND_LCD(P)                                                                                                 \
     EXPORT int P##_SignatureStatusCallback(int id, void (*fn)(int))                                                       \

@@ -458,7 +458,7 @@ namespace MireLio
         {
             StringBuilder version = new StringBuilder();
             PPL501F_GetHWVersionID(DEVICE_TYPE_ID.PPL501F_DEVICE, version);
-            return version.ToString().Substring(0, 8);
+            return version.ToString().Substring(0, Math.Min(version.Length, 8));
         }
 
         public override string PenID()
@@ -473,7 +473,7 @@ namespace MireLio
         {
             StringBuilder padID = new StringBuilder(11);
             PPL501F_GetHWPadID(DEVICE_TYPE_ID.PPL501F_DEVICE, padID);
-            return padID.ToString().Substring(0, 10);
+            return padID.ToString().Substring(0, Math.Min(padID.Length, 10));
         }
 
         public override int GetDeviceConfirmOrCancelKeyStatus()

@@ -431,7 +431,7 @@ namespace MireLio
         {
             StringBuilder id = new StringBuilder(11);
             PPE640_GetHWPadID(DEVICE_TYPE_ID.PPE640_DEVICE, id);
-            return id.ToString().Substring(0,10);
+            return id.ToString().Substring(0, Math.Min(id.Length, 10));
         }
         public override int GetDeviceConfirmOrCancelKeyStatus()
         {

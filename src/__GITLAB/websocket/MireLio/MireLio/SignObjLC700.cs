@@ -530,7 +530,7 @@ namespace MireLio
         {
             StringBuilder padID = new StringBuilder(11);
             PPLC700_GetHWPadID(DEVICE_TYPE_ID.PPLC700_DEVICE, padID);
-            return padID.ToString().Substring(0,10);
+            return padID.ToString().Substring(0, Math.Min(padID.Length, 10));
         }
         /// <summary>
         /// 取得簽名板的確認取消按鈕狀態
