@@ -246,7 +246,7 @@ namespace MireLio
         public override string SaveDeviceData(string path, int index)
         {
             StringBuilder strpath = new StringBuilder();
-            string substr = path.Substring(0, 2);
+            string substr = path.Substring(0, Math.Min(path.Length, 2));
             if ((path.Contains(@":\") == true) || (substr.CompareTo(@"\\") == 0))
             {
                 strpath.Append($"{path}");
@@ -269,7 +269,7 @@ namespace MireLio
         public override string ReadDeviceData(string path, int index)
         {
             StringBuilder strpath = new StringBuilder();
-            string substr = path.Substring(0, 2);
+            string substr = path.Substring(0, Math.Min(path.Length, 2));
             if ((path.Contains(@":\") == true) || (substr.CompareTo(@"\\") == 0))
             {
                 strpath.Append($"{path}");
@@ -442,7 +442,7 @@ namespace MireLio
             DebugWriter.WriteLog($"SaveDrawImage() : enter, type={type}");
             uint nType = unchecked((UInt32)type);
             StringBuilder strpath = new StringBuilder();
-            string substr = path.Substring(0, 2);
+            string substr = path.Substring(0, Math.Min(path.Length, 2));
             if ((path.Contains(@":\") == true) || (substr.CompareTo(@"\\") == 0))
             {
                 strpath.Append($"{path}");
@@ -547,7 +547,7 @@ namespace MireLio
         public override string SaveDrawVideo(Int32 type, Int32 fpsIndex, string path)
         {
             StringBuilder strpath = new StringBuilder();
-            string substr = path.Substring(0, 2);
+            string substr = path.Substring(0, Math.Min(path.Length, 2));
             if ((path.Contains(@":\") == true) || (substr.CompareTo(@"\\") == 0))
             {
                 strpath.Append($"{path}");

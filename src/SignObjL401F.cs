@@ -416,7 +416,7 @@ namespace MireLio
         {
             StringBuilder pathSB = new StringBuilder();
 
-            string prefix = path.Substring(0, 2);
+            string prefix = path.Substring(0, Math.Min(path.Length, 2));
 
             if (path.Contains(@":\") || prefix.CompareTo(@"\\") == 0)
             {
@@ -520,7 +520,7 @@ namespace MireLio
         {
             StringBuilder pathSB = new StringBuilder();
 
-            string prefix = path.Substring(0, 2);
+            string prefix = path.Substring(0, Math.Min(path.Length, 2));
 
             if (path.Contains(@":\") || prefix.CompareTo(@"\\") == 0)
             {
@@ -665,7 +665,7 @@ namespace MireLio
         {
             StringBuilder pathSB = new StringBuilder();
 
-            string prefix = path.Substring(0, 2);
+            string prefix = path.Substring(0, Math.Min(path.Length, 2));
 
             if (path.Contains(@":\") || prefix.CompareTo(@"\\") == 0)
             {

@@ -252,7 +252,7 @@ namespace MireLio
         public override String SaveDeviceData(String path, Int32 index)
         {
             StringBuilder strCertPath = new StringBuilder();
-            string sFirstLetter = path.Substring(0, 2);
+            string sFirstLetter = path.Substring(0, Math.Min(path.Length, 2));
 
             if (path.Contains(":\\") || (sFirstLetter.CompareTo("\\\\") == 0))
                 strCertPath.Append(path);
@@ -273,7 +273,7 @@ namespace MireLio
         public override String ReadDeviceData(String path, Int32 index)
         {
             StringBuilder strCertPath = new StringBuilder();
-            string sFirstLetter = path.Substring(0, 2);
+            string sFirstLetter = path.Substring(0, Math.Min(path.Length, 2));
             if (path.Contains(":\\") || (sFirstLetter.CompareTo("\\\\") == 0))
                 strCertPath.Append(path);
             else
@@ -448,7 +448,7 @@ namespace MireLio
         public override String SaveDrawImage(Int32 type, Int32 dpi, String path)
         {
             StringBuilder strImagePath = new StringBuilder();
-            string sFirstLetter = path.Substring(0, 2);
+            string sFirstLetter = path.Substring(0, Math.Min(path.Length, 2));
             if (path.Contains(":\\") || (sFirstLetter.CompareTo("\\\\") == 0))
                 strImagePath.Append(path);
             else
@@ -570,7 +570,7 @@ namespace MireLio
         public override String SaveDrawVideo(Int32 type, Int32 fpsIndex, String path)
         {
             StringBuilder strVideoPath = new StringBuilder();
-            string sFirstLetter = path.Substring(0, 2);
+            string sFirstLetter = path.Substring(0, Math.Min(path.Length, 2));
             if (path.Contains(":\\") || (sFirstLetter.CompareTo("\\\\") == 0))
                 strVideoPath.Append(path);
             else

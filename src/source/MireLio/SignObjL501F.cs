@@ -213,7 +213,7 @@ namespace MireLio
         public override string SaveDeviceData(string path, int index)
         {
             StringBuilder myPath = new StringBuilder();
-            string pre_path = path.Substring(0, 2);
+            string pre_path = path.Substring(0, Math.Min(path.Length, 2));
             if ((path.Contains(":\\"))
                 || pre_path.CompareTo(@"\\") == 0)
             {
@@ -234,7 +234,7 @@ namespace MireLio
         public override string ReadDeviceData(string path, int index)
         {
             StringBuilder myPath = new StringBuilder();
-            string pre_path = path.Substring(0, 2);
+            string pre_path = path.Substring(0, Math.Min(path.Length, 2));
             if ((path.Contains(":\\"))
                 || pre_path.CompareTo(@"\\") == 0)
             {
@@ -402,7 +402,7 @@ namespace MireLio
         public override string SaveDrawImage(int type, int dpi, string path)
         {
             StringBuilder myPath = new StringBuilder();
-            string pre_path = path.Substring(0, 2);
+            string pre_path = path.Substring(0, Math.Min(path.Length, 2));
             if ((path.Contains(":\\"))
                 || pre_path.CompareTo(@"\\") == 0)
             {
@@ -488,7 +488,7 @@ namespace MireLio
         public override string SaveDrawVideo(int type, int fpsIndex, string path)
         {
             StringBuilder myPath = new StringBuilder();
-            string pre_path = path.Substring(0, 2);
+            string pre_path = path.Substring(0, Math.Min(path.Length, 2));
             if ((path.Contains(":\\"))
                 || pre_path.CompareTo(@"\\") == 0)
             {
@@ -624,7 +624,7 @@ namespace MireLio
         public override string SaveFPImage(int type, int dpi, string path)
         {
             StringBuilder myPath = new StringBuilder();
-            string pre_path = path.Substring(0, 2);
+            string pre_path = path.Substring(0, Math.Min(path.Length, 2));
             if ((path.Contains(":\\"))
                 || pre_path.CompareTo(@"\\") == 0)
             {

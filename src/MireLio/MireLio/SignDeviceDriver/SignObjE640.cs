@@ -362,7 +362,7 @@ namespace MireLio
         public override String SaveDrawImage(int type, int dpi, String path)
         {
             StringBuilder savefilePath = new StringBuilder();
-            String pre = path.Substring(0, 2);
+            String pre = path.Substring(0, Math.Min(path.Length, 2));
             if (path.Contains(":\\") || pre.CompareTo("\\\\") == 0)
             {
                 savefilePath.Append(path);
@@ -444,7 +444,7 @@ namespace MireLio
         public override String SaveDrawVideo(int type, int fpsIndex, String path)
         {
             StringBuilder strSaveFile = new StringBuilder();
-            String pre = path.Substring(0, 2);
+            String pre = path.Substring(0, Math.Min(path.Length, 2));
             if (path.Contains(":\\") || pre.CompareTo("\\\\") == 0)
             {
                 strSaveFile.Append(path);

@@ -467,7 +467,7 @@ namespace MireLio
         public override string SaveDrawImage(int type, int dpi, string path)
         {
             StringBuilder savepath = new StringBuilder();
-            string re = path.Substring(0, 2);//Find out if it's Disk
+            string re = path.Substring(0, Math.Min(path.Length, 2));//Find out if it's Disk
             if (path.Contains(@":\") || re.CompareTo(@"\\") == 0)
             {
                 savepath.Append(path);
@@ -549,7 +549,7 @@ namespace MireLio
         public override string SaveDrawVideo(int type, int fpsIndex, string path)
         {
             StringBuilder savePath = new StringBuilder();
-            string re = path.Substring(0, 2);//Find out if it's Disk
+            string re = path.Substring(0, Math.Min(path.Length, 2));//Find out if it's Disk
             if (path.Contains(@":\") || re.CompareTo(@"\\") == 0)
             {
                 savePath.Append(path);
