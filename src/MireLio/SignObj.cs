@@ -67,7 +67,7 @@ namespace MireLio
                     }
                 }
 
-                m_wsServer = new WebSocketSharp.Server.WebSocketServer(nPort);
+                m_wsServer = new WebSocketSharp.Server.WebSocketServer(System.Net.IPAddress.Loopback, nPort);
 
                 // 仅向同一路径注册一次服务；多次调用 AddWebSocketService 会触发 "A service with the same path already exists" 异常
                     if (!m_wsServer.WebSocketServices.Paths.Contains("/"))
@@ -253,7 +253,10 @@ namespace MireLio
         // 判断给定 sessionId 是否当前存活
         public bool IsCurrentSessionIdAlive(string sessionId)
         {
-            return _activeSessionIds.Contains(sessionId);
+            lock (_sessionLock)
+            {
+                return _activeSessionIds.Contains(sessionId);
+            }
         }
     }
     public class SignObj : WebSocketBehavior

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Net;
+using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Net.WebSockets;
 using System.Text;
@@ -48,6 +49,14 @@ namespace MireLio.Tests
             Assert.True(server.StartWSServer(port));
             try
             {
+                // only this machine reaches the server: its other addresses are refused
+                foreach (IPAddress address in NetworkInterface.GetAllNetworkInterfaces().SelectMany(n => n.GetIPProperties().UnicastAddresses).Select(a => a.Address)
+                    .Where(a => a.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(a)))
+                {
+                    using TcpClient outside = new TcpClient();
+                    Assert.ThrowsAny<SocketException>(() => outside.Connect(address, port));
+                }
+
                 using ClientWebSocket client = new ClientWebSocket();
                 await client.ConnectAsync(new Uri($"ws://127.0.0.1:{port}/"), CancellationToken.None);
                 WaitFor(() => server.GetCurrentSessionIds().Length == 1);
