@@ -23,6 +23,7 @@ namespace MireLio
             {
                 System.IO.Directory.CreateDirectory(DebugInfoFolder);
                 String LogName = DateTime.Now.ToString("yyMMddHHmmss");
+                myListener?.Close();
                 myListener = new MyTraceListener(DebugInfoFolder + @"\PPCPWSSignDriver_debug_" + LogName + @".log");
                 bOn = true;
             }
@@ -48,6 +49,8 @@ namespace MireLio
 
         public static void WriteLogWithByteArray(byte[] byte_array, string logtitle)
         {
+            if (!bOn) return;
+
             String strHex = "";
             for (int i = 0; i < byte_array.Length; i++)
             {
