@@ -18,8 +18,8 @@
 #define EXPORT __attribute__((visibility("default")))
 
 typedef struct { int x, y, press, end; char *time; } point;
-typedef struct { int btn, X, Y, Press, bStrokeEnd; } packets;                     /* tagPACKETS in main.cs */
-typedef struct { uint16_t Str[64]; int Align; int DisplayWidth; } display_string;  /* DisplayString in din.cs */
+typedef struct { int btn, X, Y, Press, bStrokeEnd; } packets;                     /* tagPACKETS in SignData.cs */
+typedef struct { uint16_t Str[64]; int Align; int DisplayWidth; } display_string;  /* DisplayString in SignObjInterface.cs */
 typedef struct { int ActualLength; display_string Items[50]; } display_string_list;
 typedef struct { unsigned char *data; size_t len, cap; } buffer;
 typedef struct { int w, h; unsigned char *rgb; } image;
