@@ -122,7 +122,7 @@ namespace MireLio
                 {
                     try
                     {
-                        serverToStop.Stop((ushort)1001, "Server shutdown");
+                        serverToStop.Stop(CloseStatusCode.Away, "Server shutdown");
                     }
                     catch (MissingMethodException mme)
                     {
@@ -301,12 +301,12 @@ namespace MireLio
                         {
                             MainWindow.UpdateRequestData_UnInitialDevice(new ZENRINEXSignRequestData_UnInitialDevice() { Func = "UnInitialDevice", id = oInitialDeviceInfo.id });
                             DebugWriter.WriteLog("SignObj::OnMessage(), Rx Func=InitialDevice, b4 call PM(...UDM_REQUEST_COMMAND_UNINIT_DEVICE...)");
-                            MainWindow.PostMessage(m_MainWndHandle, 1045u, 1, 0);
+                            MainWindow.PostMessage(m_MainWndHandle, MainWindow.UDM_REQUEST_COMMAND_UNINIT_DEVICE, 1, 0);
                             DebugWriter.WriteLog("SignObj::OnMessage(), Rx Func=InitialDevice, after call PM(...UDM_REQUEST_COMMAND_UNINIT_DEVICE...)");
                         }
                         else
                         {
-                            MainWindow.PostMessage(m_MainWndHandle, 1044u, 0, 0);
+                            MainWindow.PostMessage(m_MainWndHandle, MainWindow.UDM_REQUEST_COMMAND_INIT_DEVICE, 0, 0);
                             DebugWriter.WriteLog("SignObj::OnMessage(), Rx Func=InitialDevice, PM(...UDM_REQUEST_COMMAND_INIT_DEVICE...)");
                         }
                     }
@@ -316,130 +316,130 @@ namespace MireLio
                     ZENRINEXSignRequestData_UnInitialDevice? oInfoLocalData = JsonConvert.DeserializeObject<ZENRINEXSignRequestData_UnInitialDevice>(sText);
                     if (MainWindow.UpdateRequestData_UnInitialDevice(oInfoLocalData))
                     {
-                        MainWindow.PostMessage(m_MainWndHandle, 1045u, 0, 0);
+                        MainWindow.PostMessage(m_MainWndHandle, MainWindow.UDM_REQUEST_COMMAND_UNINIT_DEVICE, 0, 0);
                         DebugWriter.WriteLog("SignObj::OnMessage(), Rx Func=UnInitialDevice, PM(...UDM_REQUEST_COMMAND_UNINIT_DEVICE...)");
                     }
                 }
                 else if (sFunc == "GetAboutInfo")
                 {
-                    MainWindow.PostMessage(m_MainWndHandle, 1046u, 0, 0);
+                    MainWindow.PostMessage(m_MainWndHandle, MainWindow.UDM_REQUEST_COMMAND_GET_ABOUT_INFO, 0, 0);
                 }
                 else if (sFunc == "Clear")
                 {
-                    MainWindow.PostMessage(m_MainWndHandle, 1047u, 0, 0);
+                    MainWindow.PostMessage(m_MainWndHandle, MainWindow.UDM_REQUEST_COMMAND_CLEAR, 0, 0);
                 }
                 else if (sFunc == "SetPenColor")
                 {
                     ZENRINEXSignRequestData_SetPenColor? oInfoLocalData = JsonConvert.DeserializeObject<ZENRINEXSignRequestData_SetPenColor>(sText);
                     MainWindow.UpdateRequestData_SetPenColor(oInfoLocalData);
-                    MainWindow.PostMessage(m_MainWndHandle, 1048u, 0, 0);
+                    MainWindow.PostMessage(m_MainWndHandle, MainWindow.UDM_REQUEST_COMMAND_SET_PEN_COLOR, 0, 0);
 
                 }
                 else if (sFunc == "SetPenWidth")
                 {
                     ZENRINEXSignRequestData_SetPenWidth? oInfoLocalData = JsonConvert.DeserializeObject<ZENRINEXSignRequestData_SetPenWidth>(sText);
                     MainWindow.UpdateRequestData_SetPenWidth(oInfoLocalData);
-                    MainWindow.PostMessage(m_MainWndHandle, 1049u, 0, 0);
+                    MainWindow.PostMessage(m_MainWndHandle, MainWindow.UDM_REQUEST_COMMAND_SET_PEN_WIDTH, 0, 0);
                 }
                 else if (sFunc == "SetPenStyle")
                 {
                     ZENRINEXSignRequestData_SetPenStyle? oInfoLocalData = JsonConvert.DeserializeObject<ZENRINEXSignRequestData_SetPenStyle>(sText);
                     MainWindow.UpdateRequestData_SetPenStyle(oInfoLocalData);
-                    MainWindow.PostMessage(m_MainWndHandle, 1050u, 0, 0);
+                    MainWindow.PostMessage(m_MainWndHandle, MainWindow.UDM_REQUEST_COMMAND_SET_PEN_STYLE, 0, 0);
                 }
                 else if (sFunc == "SaveDrawingImage")
                 {
                     ZENRINEXSignRequestData_SaveDrawingImage? oInfoLocalData = JsonConvert.DeserializeObject<ZENRINEXSignRequestData_SaveDrawingImage>(sText);
                     MainWindow.UpdateRequestData_SaveDrawingImage(oInfoLocalData);
-                    MainWindow.PostMessage(m_MainWndHandle, 1051u, 0, 0);
+                    MainWindow.PostMessage(m_MainWndHandle, MainWindow.UDM_REQUEST_COMMAND_SAVE_DRAWING_IMAGE, 0, 0);
                 }
                 else if (sFunc == "GetSize")
                 {
-                    MainWindow.PostMessage(m_MainWndHandle, 1052u, 0, 0);
+                    MainWindow.PostMessage(m_MainWndHandle, MainWindow.UDM_REQUEST_COMMAND_GET_SIZE, 0, 0);
                 }
                 else if (sFunc == "GetPointer")
                 {
-                    MainWindow.PostMessage(m_MainWndHandle, 1053u, 0, 0);
+                    MainWindow.PostMessage(m_MainWndHandle, MainWindow.UDM_REQUEST_COMMAND_GET_POINTER, 0, 0);
                 }
                 else if (sFunc == "SetClip")
                 {
                     ZENRINEXSignRequestData_SetClip? oInfoLocalData = JsonConvert.DeserializeObject<ZENRINEXSignRequestData_SetClip>(sText);
                     MainWindow.UpdateRequestData_SetClip(oInfoLocalData);
-                    MainWindow.PostMessage(m_MainWndHandle, 1054u, 0, 0);
+                    MainWindow.PostMessage(m_MainWndHandle, MainWindow.UDM_REQUEST_COMMAND_SET_CLIP, 0, 0);
                 }
                 else if (sFunc == "PadID")
                 {
-                    MainWindow.PostMessage(m_MainWndHandle, 1055u, 0, 0);
+                    MainWindow.PostMessage(m_MainWndHandle, MainWindow.UDM_REQUEST_COMMAND_PAD_ID, 0, 0);
                 }
                 else if (sFunc == "PenID")
                 {
-                    MainWindow.PostMessage(m_MainWndHandle, 1056u, 0, 0);
+                    MainWindow.PostMessage(m_MainWndHandle, MainWindow.UDM_REQUEST_COMMAND_PEN_ID, 0, 0);
                 }
                 else if (sFunc == "VersionID")
                 {
-                    MainWindow.PostMessage(m_MainWndHandle, 1057u, 0, 0);
+                    MainWindow.PostMessage(m_MainWndHandle, MainWindow.UDM_REQUEST_COMMAND_VERSION_ID, 0, 0);
                 }
                 else if (sFunc == "ShowDeviceInfoOnLCD")
                 {
                     ZENRINEXSignRequestData_ShowDeviceInfoOnLCD? oInfoLocalData = JsonConvert.DeserializeObject<ZENRINEXSignRequestData_ShowDeviceInfoOnLCD>(sText);
                     MainWindow.UpdateRequestData_ShowDeviceInfoOnLCD(oInfoLocalData);
-                    MainWindow.PostMessage(m_MainWndHandle, 1058u, 0, 0);
+                    MainWindow.PostMessage(m_MainWndHandle, MainWindow.UDM_REQUEST_COMMAND_SHOW_DEVICE_INFO_ON_LCD, 0, 0);
                 }
                 else if (sFunc == "OpenLCD")
                 {
-                    MainWindow.PostMessage(m_MainWndHandle, 1059u, 0, 0);
+                    MainWindow.PostMessage(m_MainWndHandle, MainWindow.UDM_REQUEST_COMMAND_OPEN_LCD, 0, 0);
                 }
                 else if (sFunc == "CloseLCD")
                 {
-                    MainWindow.PostMessage(m_MainWndHandle, 1060u, 0, 0);
+                    MainWindow.PostMessage(m_MainWndHandle, MainWindow.UDM_REQUEST_COMMAND_CLOSE_LCD, 0, 0);
                 }
                 else if (sFunc == "GetDeviceInfo")
                 {
                     ZENRINEXSignRequestData_GetDeviceInfo? oInfoLocalData = JsonConvert.DeserializeObject<ZENRINEXSignRequestData_GetDeviceInfo>(sText);
                     MainWindow.UpdateRequestData_GetDeviceInfo(oInfoLocalData);
-                    MainWindow.PostMessage(m_MainWndHandle, 1061u, 0, 0);
+                    MainWindow.PostMessage(m_MainWndHandle, MainWindow.UDM_REQUEST_COMMAND_GET_DEVICE_INFO, 0, 0);
                 }
                 else if (sFunc == "Encode")
                 {
                     ZENRINEXSignRequestData_Encode? oInfoLocalData = JsonConvert.DeserializeObject<ZENRINEXSignRequestData_Encode>(sText);
                     MainWindow.UpdateRequestData_Encode(oInfoLocalData);
-                    MainWindow.PostMessage(m_MainWndHandle, 1062u, 0, 0);
+                    MainWindow.PostMessage(m_MainWndHandle, MainWindow.UDM_REQUEST_COMMAND_ENCODE, 0, 0);
                 }
                 else if (sFunc == "Decode")
                 {
                     ZENRINEXSignRequestData_Decode? oInfoLocalData = JsonConvert.DeserializeObject<ZENRINEXSignRequestData_Decode>(sText);
                     MainWindow.UpdateRequestData_Decode(oInfoLocalData);
-                    MainWindow.PostMessage(m_MainWndHandle, 1063u, 0, 0);
+                    MainWindow.PostMessage(m_MainWndHandle, MainWindow.UDM_REQUEST_COMMAND_DECODE, 0, 0);
                 }
                 else if (sFunc == "GetDecodeFilePath")
                 {
-                    MainWindow.PostMessage(m_MainWndHandle, 1064u, 0, 0);
+                    MainWindow.PostMessage(m_MainWndHandle, MainWindow.UDM_REQUEST_COMMAND_GET_DECODE_FILE_PATH, 0, 0);
                 }
                 else if (sFunc == "GetInks")
                 {
-                    MainWindow.PostMessage(m_MainWndHandle, 1065u, 0, 0);
+                    MainWindow.PostMessage(m_MainWndHandle, MainWindow.UDM_REQUEST_COMMAND_GET_INKS, 0, 0);
                 }
                 else if (sFunc == "SetDisplayedFPImageAt")
                 {
                     ZENRINEXSignRequestData_SetDisplayedFPImageAt? oInfoLocalData = JsonConvert.DeserializeObject<ZENRINEXSignRequestData_SetDisplayedFPImageAt>(sText);
                     MainWindow.UpdateRequestData_SetDisplayedFPImageAt(oInfoLocalData);
-                    MainWindow.PostMessage(m_MainWndHandle, 1066u, 0, 0);
+                    MainWindow.PostMessage(m_MainWndHandle, MainWindow.UDM_REQUEST_COMMAND_SET_DISPLAYED_FP_IMAGE_AT, 0, 0);
                 }
                 else if (sFunc == "GetFingerPrintImage")
                 {
                     ZENRINEXSignRequestData_GetFingerPrintImage? oInfoLocalData = JsonConvert.DeserializeObject<ZENRINEXSignRequestData_GetFingerPrintImage>(sText);
                     MainWindow.UpdateRequestData_GetFingerPrintImage(oInfoLocalData);
-                    MainWindow.PostMessage(m_MainWndHandle, 1067u, 0, 0);
+                    MainWindow.PostMessage(m_MainWndHandle, MainWindow.UDM_REQUEST_COMMAND_GET_FINGER_PRINT_IMAGE, 0, 0);
                 }
                 else if (sFunc == "GetFPFeatureBase64Data")
                 {
-                    MainWindow.PostMessage(m_MainWndHandle, 1068u, 0, 0);
+                    MainWindow.PostMessage(m_MainWndHandle, MainWindow.UDM_REQUEST_COMMAND_GET_FP_FEATURE_BASE64_DATA, 0, 0);
                 }
                 else if (sFunc == "SendTextToDevice")
                 {
                     ZENRINEXSignRequestData_SendTextToDevice? oInfoLocalData = JsonConvert.DeserializeObject<ZENRINEXSignRequestData_SendTextToDevice>(sText);
                     MainWindow.UpdateRequestData_SendTextToDevice(oInfoLocalData);
-                    MainWindow.PostMessage(m_MainWndHandle, 1069u, 0, 0);
+                    MainWindow.PostMessage(m_MainWndHandle, MainWindow.UDM_REQUEST_COMMAND_SEND_TEXT_TO_DEVICE, 0, 0);
                 }
             }
             DebugWriter.WriteLog($"SignObj::OnMessage(), Rx Func=InitialDevice, b4 call base.OnMessage(e)");
