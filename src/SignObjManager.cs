@@ -21,27 +21,27 @@ namespace MireLio
                 currentActiveSignObj.UninitialDevice();
                 currentActiveSignObj = null;
             }
-            if (id == 3)
+            if (id == (int)DEVICE_TYPE_ID.PPLC700_DEVICE)
             {
                 currentActiveSignObj = new SignObjLC700();
             }
-            else if (id == 2)
+            else if (id == (int)DEVICE_TYPE_ID.PPL398_DEVICE)
             {
                 currentActiveSignObj = new SignObjL398();
             }
-            else if (id == 5)
+            else if (id == (int)DEVICE_TYPE_ID.PPL500_DEVICE)
             {
                 currentActiveSignObj = new SignObjL500();
             }
-            else if (id == 7)
+            else if (id == (int)DEVICE_TYPE_ID.PPL501F_DEVICE)
             {
                 currentActiveSignObj = new SignObjL501F();
             }
-            else if (id == 4)
+            else if (id == (int)DEVICE_TYPE_ID.PPE640_DEVICE)
             {
                 currentActiveSignObj = new SignObjE640();
             }
-            else if (id == 6)
+            else if (id == (int)DEVICE_TYPE_ID.PPL401F_DEVICE)
             {
                 currentActiveSignObj = new SignObjL401F();
             }
@@ -235,9 +235,9 @@ namespace MireLio
             return currentActiveSignObj.SetDisplayedFPImageAt(nCanvasWidth, nCanvasHeight, nLeft, nTop, nWidth, nHeight);
         }
 
-        public static string GetFingerPrintImage(bool bEnable)
+        public static string GetFingerPrintImage(bool bFPImageOnly)
         {
-            return currentActiveSignObj.GetFingerPrintImage(bEnable);
+            return currentActiveSignObj.GetFingerPrintImage(bFPImageOnly);
         }
 
         public static string SaveFPImage(int type, int dpi, string path)
