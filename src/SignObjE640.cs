@@ -107,7 +107,7 @@ namespace MireLio
         {
             IntPtr valid;
 
-            PPE640_getDeviceInfo(DEVICE_TYPE_ID.PPE640_DEVICE, 1, out valid);
+            PPE640_getDeviceInfo(DEVICE_TYPE_ID.PPE640_DEVICE, HW_GET_STATUS, out valid);
 
             if (valid.ToInt32() == 0)
             {
@@ -261,7 +261,7 @@ namespace MireLio
 
         public override String GetDeviceInfo(int type)
         {
-            if (type == 1)
+            if (type == HW_GET_STATUS)
             {
                 IntPtr valid;
 
@@ -274,7 +274,7 @@ namespace MireLio
                 else
                     return "false";
             }
-            else if (type == 2)
+            else if (type == HW_GET_AXIS_X)
             {
                 tagPPAXIS axis;
 
@@ -288,7 +288,7 @@ namespace MireLio
                 return info.ToString();
             }
 
-            else if (type == 3)
+            else if (type == HW_GET_AXIS_Y)
             {
                 tagPPAXIS axis;
 
@@ -300,7 +300,7 @@ namespace MireLio
 
                 return info.ToString();
             }
-            else if (type == 4)
+            else if (type == HW_GET_PRESSURE)
             {
                 IntPtr max;
 
@@ -310,21 +310,21 @@ namespace MireLio
                 info.AppendFormat("{0},{1}", 0, max.ToInt32());
                 return info.ToString();
             }
-            else if (type == 5)
+            else if (type == HW_GET_VENDOR)
             {
                 StringBuilder sn = new StringBuilder(256);
                 PPE640_getDeviceInfoString(DEVICE_TYPE_ID.PPE640_DEVICE, type, sn);
                 return sn.ToString();
             }
 
-            else if (type == 6)
+            else if (type == HW_GET_PRODUCT)
             {
                 StringBuilder ver = new StringBuilder(256);
                 PPE640_getDeviceInfoString(DEVICE_TYPE_ID.PPE640_DEVICE, type, ver);
                 return ver.ToString();
             }
 
-            else if (type == 7)
+            else if (type == HW_GET_DRV_VER)
             {
                 IntPtr pVer;
                 PPE640_getDeviceInfo(DEVICE_TYPE_ID.PPE640_DEVICE, type, out pVer);
@@ -334,7 +334,7 @@ namespace MireLio
                 return info.ToString();
             }
 
-            else if (type == 8)
+            else if (type == HW_CLOSE)
             {
                 IntPtr p;
                 Int32 param = -1;

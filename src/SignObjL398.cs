@@ -163,7 +163,7 @@ namespace MireLio
         public override bool IsValid()
         {
             IntPtr nn = new IntPtr(0);
-            PPL398_getDeviceInfo(DEVICE_TYPE_ID.PPL398_DEVICE, 1, out nn);
+            PPL398_getDeviceInfo(DEVICE_TYPE_ID.PPL398_DEVICE, HW_GET_STATUS, out nn);
             if (nn.ToInt32() == 0)
             {
                 return true;
@@ -354,7 +354,7 @@ namespace MireLio
 
         public override string GetDeviceInfo(Int32 type)
         {
-            if (type == 1)//CheckDevice
+            if (type == HW_GET_STATUS)//CheckDevice
             {
                 IntPtr nn = new IntPtr(0);
                 PPL398_getDeviceInfo(DEVICE_TYPE_ID.PPL398_DEVICE, type, out nn);
@@ -364,7 +364,7 @@ namespace MireLio
                 }
                 return "false";
             }
-            else if (type == 2)//Get X axis range
+            else if (type == HW_GET_AXIS_X)//Get X axis range
             {
                 tagPPAXIS nn;
                 PPL398_getDeviceInfoPPAXIS(DEVICE_TYPE_ID.PPL398_DEVICE, type, out nn);
@@ -372,7 +372,7 @@ namespace MireLio
                 sb.AppendFormat(@"{0},{1}", nn.axMin, nn.axMax);
                 return sb.ToString();
             }
-            else if (type == 3)//Get Y axis range
+            else if (type == HW_GET_AXIS_Y)//Get Y axis range
             {
                 tagPPAXIS nn;
                 PPL398_getDeviceInfoPPAXIS(DEVICE_TYPE_ID.PPL398_DEVICE, type, out nn);
@@ -380,7 +380,7 @@ namespace MireLio
                 sb.AppendFormat(@"{0},{1}", nn.axMin, nn.axMax);
                 return sb.ToString();
             }
-            else if (type == 4)//Get Pressure range
+            else if (type == HW_GET_PRESSURE)//Get Pressure range
             {
                 IntPtr nn;
                 PPL398_getDeviceInfo(DEVICE_TYPE_ID.PPL398_DEVICE, type, out nn);
@@ -388,19 +388,19 @@ namespace MireLio
                 sb.AppendFormat(@"{0},{1}", 0, nn.ToInt32());
                 return sb.ToString();
             }
-            else if (type == 5)//Get Device TYPE
+            else if (type == HW_GET_VENDOR)//Get Device TYPE
             {
                 StringBuilder s = new StringBuilder(256);
                 PPL398_getDeviceInfoString(DEVICE_TYPE_ID.PPL398_DEVICE, type, s);
                 return s.ToString();
             }
-            else if (type == 6)//Get Firmware
+            else if (type == HW_GET_PRODUCT)//Get Firmware
             {
                 StringBuilder s = new StringBuilder(256);
                 PPL398_getDeviceInfoString(DEVICE_TYPE_ID.PPL398_DEVICE, type, s);
                 return s.ToString();
             }
-            else if (type == 7)//Get Device version
+            else if (type == HW_GET_DRV_VER)//Get Device version
             {
                 IntPtr nn;
                 PPL398_getDeviceInfo(DEVICE_TYPE_ID.PPL398_DEVICE, type, out nn);
@@ -409,7 +409,7 @@ namespace MireLio
                 sb.AppendFormat(@"{1}.{0}", ver & 0xFFFF, (ver >> 16) & 0xffff);
                 return sb.ToString();
             }
-            else if (type == 8)//GetInkCount
+            else if (type == HW_CLOSE)//GetInkCount
             {
                 IntPtr nn;
                 Int32 nInkIndex = -1;

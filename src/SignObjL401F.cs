@@ -184,7 +184,7 @@ namespace MireLio
         public override bool IsValid()
         {
             IntPtr intPtr;
-            PPL401F_getDeviceInfo(DEVICE_TYPE_ID.PPL401F_DEVICE, 1, out intPtr);
+            PPL401F_getDeviceInfo(DEVICE_TYPE_ID.PPL401F_DEVICE, HW_GET_STATUS, out intPtr);
             int status = intPtr.ToInt32();
             if (status == 0) return true;
             else return false;
@@ -326,7 +326,7 @@ namespace MireLio
 
         public override string GetDeviceInfo(int type)
         {
-            if (type == 1)
+            if (type == HW_GET_STATUS)
             {
                 IntPtr pnStatus;
                 PPL401F_getDeviceInfo(DEVICE_TYPE_ID.PPL401F_DEVICE, type, out pnStatus);
@@ -335,7 +335,7 @@ namespace MireLio
 
                 return status == 0 ? "true" : "false";
             }
-            else if (type == 2)
+            else if (type == HW_GET_AXIS_X)
             {
                 tagPPAXIS minMax;
                 PPL401F_getDeviceInfoPPAXIS(DEVICE_TYPE_ID.PPL401F_DEVICE, type, out minMax);
@@ -344,7 +344,7 @@ namespace MireLio
                 minMaxStr.AppendFormat("{0},{1}", minMax.axMin, minMax.axMax);
                 return minMaxStr.ToString();
             }
-            else if (type == 3)
+            else if (type == HW_GET_AXIS_Y)
             {
                 tagPPAXIS minMax;
                 PPL401F_getDeviceInfoPPAXIS(DEVICE_TYPE_ID.PPL401F_DEVICE, type, out minMax);
@@ -353,7 +353,7 @@ namespace MireLio
                 minMaxStr.AppendFormat("{0},{1}", minMax.axMin, minMax.axMax);
                 return minMaxStr.ToString();
             }
-            else if (type == 4)
+            else if (type == HW_GET_PRESSURE)
             {
                 IntPtr pressureLevels;
                 PPL401F_getDeviceInfo(DEVICE_TYPE_ID.PPL401F_DEVICE, type, out pressureLevels);
@@ -362,19 +362,19 @@ namespace MireLio
                 pressureLevelsStr.AppendFormat("{0},{1}", 0, pressureLevels.ToInt32());
                 return pressureLevelsStr.ToString();
             }
-            else if (type == 5)
+            else if (type == HW_GET_VENDOR)
             {
                 StringBuilder fireWareVersion = new StringBuilder(256);
                 PPL401F_getDeviceInfoString(DEVICE_TYPE_ID.PPL401F_DEVICE, type, fireWareVersion);
                 return fireWareVersion.ToString();
             }
-            else if (type == 6)
+            else if (type == HW_GET_PRODUCT)
             {
                 StringBuilder devStr = new StringBuilder(256);
                 PPL401F_getDeviceInfoString(DEVICE_TYPE_ID.PPL401F_DEVICE, type, devStr);
                 return devStr.ToString();
             }
-            else if (type == 7)
+            else if (type == HW_GET_DRV_VER)
             {
                 IntPtr protocol;
                 PPL401F_getDeviceInfo(DEVICE_TYPE_ID.PPL401F_DEVICE, type, out protocol);
@@ -384,7 +384,7 @@ namespace MireLio
                 protocolStr.AppendFormat("{1}.{0}", (protocolInt & 0xFFFF), ((protocolInt >> 16) & 0xFFFF));
                 return protocolStr.ToString();
             }
-            else if (type == 8)
+            else if (type == HW_CLOSE)
             {
                 IntPtr pReserve = new IntPtr();
                 int nIndex = -1;

@@ -161,7 +161,7 @@ namespace MireLio
         public override Boolean IsValid()
         {
             IntPtr pOut;
-            PPL500_getDeviceInfo(DEVICE_TYPE_ID.PPL500_DEVICE, 1, out pOut);
+            PPL500_getDeviceInfo(DEVICE_TYPE_ID.PPL500_DEVICE, HW_GET_STATUS, out pOut);
 
             if (pOut.ToInt32() == 0)
             {
@@ -357,7 +357,7 @@ namespace MireLio
 
         public override String GetDeviceInfo(Int32 type)
         {
-            if (type == 1)
+            if (type == HW_GET_STATUS)
             {
                 IntPtr pOut;
                 PPL500_getDeviceInfo(DEVICE_TYPE_ID.PPL500_DEVICE, type, out pOut);
@@ -370,7 +370,7 @@ namespace MireLio
                     return "false";
                 }
             }
-            else if (type == 2)
+            else if (type == HW_GET_AXIS_X)
             {
                 tagPPAXIS pOut;
                 PPL500_getDeviceInfoPPAXIS(DEVICE_TYPE_ID.PPL500_DEVICE, type, out pOut);
@@ -378,7 +378,7 @@ namespace MireLio
                 strBuild.AppendFormat("{0},{1}", pOut.axMin, pOut.axMax);
                 return strBuild.ToString();
             }
-            else if (type == 3)
+            else if (type == HW_GET_AXIS_Y)
             {
                 tagPPAXIS pOut;
                 PPL500_getDeviceInfoPPAXIS(DEVICE_TYPE_ID.PPL500_DEVICE, type, out pOut);
@@ -386,7 +386,7 @@ namespace MireLio
                 strBuild.AppendFormat("{0},{1}", pOut.axMin, pOut.axMax);
                 return strBuild.ToString();
             }
-            else if (type == 4)
+            else if (type == HW_GET_PRESSURE)
             {
                 IntPtr pOut;
                 PPL500_getDeviceInfo(DEVICE_TYPE_ID.PPL500_DEVICE, type, out pOut);
@@ -394,19 +394,19 @@ namespace MireLio
                 strBuild.AppendFormat("{0},{1}", 0, pOut.ToInt32());
                 return strBuild.ToString();
             }
-            else if (type == 5)
+            else if (type == HW_GET_VENDOR)
             {
                 StringBuilder sbInfo = new StringBuilder(256);
                 PPL500_getDeviceInfoString(DEVICE_TYPE_ID.PPL500_DEVICE, type, sbInfo);
                 return sbInfo.ToString();
             }
-            else if (type == 6)
+            else if (type == HW_GET_PRODUCT)
             {
                 StringBuilder sbInfo = new StringBuilder(256);
                 PPL500_getDeviceInfoString(DEVICE_TYPE_ID.PPL500_DEVICE, type, sbInfo);
                 return sbInfo.ToString();
             }
-            else if (type == 7)
+            else if (type == HW_GET_DRV_VER)
             {
                 IntPtr pInfo;
                 PPL500_getDeviceInfo(DEVICE_TYPE_ID.PPL500_DEVICE, type, out pInfo);
@@ -417,7 +417,7 @@ namespace MireLio
 
                 return strBuild.ToString();
             }
-            else if (type == 8)
+            else if (type == HW_CLOSE)
             {
                 IntPtr pInfo;
 

@@ -135,7 +135,7 @@ namespace MireLio
         public override bool IsValid()
         {
             IntPtr hardWareID;
-            PPL501F_getDeviceInfo(DEVICE_TYPE_ID.PPL501F_DEVICE, 1, out hardWareID);
+            PPL501F_getDeviceInfo(DEVICE_TYPE_ID.PPL501F_DEVICE, HW_GET_STATUS, out hardWareID);
             if (0 == hardWareID.ToInt32())
             {
                 return true;
@@ -317,7 +317,7 @@ namespace MireLio
 
         public override string GetDeviceInfo(int type)
         {
-            if (type == 1) /// check connection state
+            if (type == HW_GET_STATUS) /// check connection state
             {
                 IntPtr stateId;
                 PPL501F_getDeviceInfo(DEVICE_TYPE_ID.PPL501F_DEVICE, type, out stateId);
@@ -328,7 +328,7 @@ namespace MireLio
                 return "false";
                 
             }
-            else if (type == 2) /// get x range
+            else if (type == HW_GET_AXIS_X) /// get x range
             {
                 tagPPAXIS xRange;
                 int tt = PPL501F_getDeviceInfoPPAXIS(DEVICE_TYPE_ID.PPL501F_DEVICE, type, out xRange);
@@ -337,7 +337,7 @@ namespace MireLio
                 return builder.ToString();
 
             }
-            else if (type == 3) /// y range
+            else if (type == HW_GET_AXIS_Y) /// y range
             {
                 tagPPAXIS yRange;
                 PPL501F_getDeviceInfoPPAXIS(DEVICE_TYPE_ID.PPL501F_DEVICE, type, out yRange);
@@ -345,7 +345,7 @@ namespace MireLio
                 builder.AppendFormat("{0},{1}", yRange.axMin, yRange.axMax);
                 return builder.ToString();
             }
-            else if (type == 4) /// get battery level
+            else if (type == HW_GET_PRESSURE) /// get battery level
             {
                 IntPtr batteryLevel;
                 PPL501F_getDeviceInfo(DEVICE_TYPE_ID.PPL501F_DEVICE, type, out batteryLevel);
@@ -353,19 +353,19 @@ namespace MireLio
                 builder.AppendFormat("{0},{1}", 0, batteryLevel.ToInt32());
                 return builder.ToString();
             }
-            else if(type == 5) /// get firmware id
+            else if(type == HW_GET_VENDOR) /// get firmware id
             {
                 StringBuilder firmWareID = new StringBuilder(256);
                 PPL501F_getDeviceInfoString(DEVICE_TYPE_ID.PPL501F_DEVICE, type, firmWareID);
                 return firmWareID.ToString();
             }
-            else if(type == 6) /// get com port
+            else if(type == HW_GET_PRODUCT) /// get com port
             {
                 StringBuilder comPort = new StringBuilder(256);
                 PPL501F_getDeviceInfoString(DEVICE_TYPE_ID.PPL501F_DEVICE, type, comPort);
                 return comPort.ToString();
             }
-            else if(type == 7) /// get driver version
+            else if(type == HW_GET_DRV_VER) /// get driver version
             {
                 IntPtr driverVersion;
                 PPL501F_getDeviceInfo(DEVICE_TYPE_ID.PPL501F_DEVICE, type, out driverVersion);
@@ -374,7 +374,7 @@ namespace MireLio
                 builder.AppendFormat("{1}.{0}", version & 0xFFFF, (version >> 16) & 0xFFFF);
                 return builder.ToString();
             }
-            else if (type == 8)// check signal
+            else if (type == HW_CLOSE)// check signal
             {
                 IntPtr stateId;
                 int nVal = -1;

@@ -186,7 +186,7 @@ namespace MireLio
         public override bool IsValid()
         {
             IntPtr lpOutput;
-            PPLC700_getDeviceInfo(DEVICE_TYPE_ID.PPLC700_DEVICE, 1, out lpOutput);// Send Report
+            PPLC700_getDeviceInfo(DEVICE_TYPE_ID.PPLC700_DEVICE, HW_GET_STATUS, out lpOutput);// Send Report
             if (lpOutput.ToInt32() == 0)
             {
                 return true;
@@ -389,7 +389,7 @@ namespace MireLio
         public override string GetDeviceInfo(int type)
         {
             switch (type) {
-                case 1: // get device IsValid()
+                case HW_GET_STATUS: // get device IsValid()
                     IntPtr lpOutput;
                     PPLC700_getDeviceInfo(DEVICE_TYPE_ID.PPLC700_DEVICE, type, out lpOutput); // Send Report
                     if (lpOutput.ToInt32() == 0)
@@ -397,40 +397,40 @@ namespace MireLio
                         return "true";
                     }
                     return "false";
-                case 2:// get POINT (x,y) All Window
+                case HW_GET_AXIS_X:// get POINT (x,y) All Window
                     tagPPAXIS lpOutput2;
                     PPLC700_getDeviceInfoPPAXIS(DEVICE_TYPE_ID.PPLC700_DEVICE, type, out lpOutput2);
                     StringBuilder retString = new StringBuilder();
                     retString.AppendFormat("{0},{1}", lpOutput2.axMin, lpOutput2.axMax);
                     return retString.ToString();
-                case 3:// get POINT (x,y) 顯示座標 (在螢幕小區域中的 point, 並不是 Monitor's resolution)
+                case HW_GET_AXIS_Y:// get POINT (x,y) 顯示座標 (在螢幕小區域中的 point, 並不是 Monitor's resolution)
                     tagPPAXIS lpOutput3;
                     PPLC700_getDeviceInfoPPAXIS(DEVICE_TYPE_ID.PPLC700_DEVICE, type, out lpOutput3);
                     StringBuilder retString3 = new StringBuilder();
                     retString3.AppendFormat("{0},{1}", lpOutput3.axMin, lpOutput3.axMax);
                     return retString3.ToString();
-                case 4: // get PPLC700_getDeviceInfo firmware version
+                case HW_GET_PRESSURE: // get PPLC700_getDeviceInfo firmware version
                     IntPtr lpOutput4;
                     PPLC700_getDeviceInfo(DEVICE_TYPE_ID.PPLC700_DEVICE, type, out lpOutput4);
                     StringBuilder retString4 = new StringBuilder();
                     retString4.AppendFormat("{0},{1}", 0, lpOutput4.ToInt32()); // ble connect state
                     return retString4.ToString();
-                case 5:// get 韌體設備名稱, 韌體版本 顯示訊息用
+                case HW_GET_VENDOR:// get 韌體設備名稱, 韌體版本 顯示訊息用
                     StringBuilder iName= new StringBuilder(256);
                     PPLC700_getDeviceInfoString(DEVICE_TYPE_ID.PPLC700_DEVICE, type, iName);
                     return iName.ToString();
-                case 6: // get pad ID
+                case HW_GET_PRODUCT: // get pad ID
                     StringBuilder padID= new StringBuilder(256);
                     PPLC700_getDeviceInfoString(DEVICE_TYPE_ID.PPLC700_DEVICE, type, padID);
                     return padID.ToString();
-                case 7: // get 書寫板顯示模式+參數(value)+(type)
+                case HW_GET_DRV_VER: // get 書寫板顯示模式+參數(value)+(type)
                     IntPtr lpOutput7;
                     PPLC700_getDeviceInfo(DEVICE_TYPE_ID.PPLC700_DEVICE, type, out lpOutput7);
                     StringBuilder retString7 = new StringBuilder();
                     int value7= lpOutput7.ToInt32();
                     retString7.AppendFormat("{1}.{0}", value7 & 0xffff, (value7>>16) & 0xffff);
                     return retString7.ToString();
-                case 8: // 取得書寫板按鈕狀態, return value = 1: Cancel key pressed, return value = 0: Confirm key pressed 
+                case HW_CLOSE: // 取得書寫板按鈕狀態, return value = 1: Cancel key pressed, return value = 0: Confirm key pressed 
                         IntPtr lpOutput8;
                         int btntype = -1;
                         PPLC700_getDeviceInfo(DEVICE_TYPE_ID.PPLC700_DEVICE, btntype, out lpOutput8); // Send Report
