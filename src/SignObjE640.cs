@@ -429,9 +429,9 @@ namespace MireLio
 
         public override String PadID()
         {
-            StringBuilder id = new StringBuilder(11);
+            StringBuilder id = new StringBuilder(PPE640_SIGN_API_PAD_ID_LENGTH + 1);
             PPE640_GetHWPadID(DEVICE_TYPE_ID.PPE640_DEVICE, id);
-            return id.ToString().Substring(0, Math.Min(id.Length, 10));
+            return id.ToString().Substring(0, Math.Min(id.Length, PPE640_SIGN_API_PAD_ID_LENGTH));
         }
         public override int GetDeviceConfirmOrCancelKeyStatus()
         {

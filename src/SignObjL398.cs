@@ -500,15 +500,15 @@ namespace MireLio
             DebugWriter.WriteLog("VersionID() : enter...");
             StringBuilder s = new StringBuilder();
             PPL398_GetHWVersionID(DEVICE_TYPE_ID.PPL398_DEVICE, s);
-            DebugWriter.WriteLog($"VersionID() : strRes = {s.ToString().Substring(0, Math.Min(s.Length, 8))}");
-            return s.ToString().Substring(0, Math.Min(s.Length, 8));
+            DebugWriter.WriteLog($"VersionID() : strRes = {s.ToString().Substring(0, Math.Min(s.Length, PPL398_SIGN_API_VERSION_LENGTH))}");
+            return s.ToString().Substring(0, Math.Min(s.Length, PPL398_SIGN_API_VERSION_LENGTH));
         }
 
         public override string PenID()
         {
             uint idLen = 0;
-            StringBuilder s = new StringBuilder(32);
-            PPL398_GetHWPenID(DEVICE_TYPE_ID.PPL398_DEVICE, s, 32, ref idLen);
+            StringBuilder s = new StringBuilder(PPL398_SIGN_API_ID_BUFFER_LENGTH);
+            PPL398_GetHWPenID(DEVICE_TYPE_ID.PPL398_DEVICE, s, PPL398_SIGN_API_ID_BUFFER_LENGTH, ref idLen);
             DebugWriter.WriteLog($"PenID() : strRes = {s}");
             return s.ToString();
         }
@@ -516,10 +516,10 @@ namespace MireLio
         public override string PadID()
         {
             DebugWriter.WriteLog("PadID() : enter...");
-            StringBuilder s = new StringBuilder(11);
+            StringBuilder s = new StringBuilder(PPL398_SIGN_API_PAD_ID_LENGTH + 1);
             PPL398_GetHWPadID(DEVICE_TYPE_ID.PPL398_DEVICE, s);
-            DebugWriter.WriteLog($"PadID() : strRes = {s.ToString().Substring(0, Math.Min(s.Length, 10))}");
-            return s.ToString().Substring(0, Math.Min(s.Length, 10));
+            DebugWriter.WriteLog($"PadID() : strRes = {s.ToString().Substring(0, Math.Min(s.Length, PPL398_SIGN_API_PAD_ID_LENGTH))}");
+            return s.ToString().Substring(0, Math.Min(s.Length, PPL398_SIGN_API_PAD_ID_LENGTH));
         }
 
         public override void DisplayDeviceInfoInLCD(bool bShow)

@@ -488,23 +488,23 @@ namespace MireLio
         {
             StringBuilder versionID = new StringBuilder();
             int result = PPL401F_GetHWVersionID(DEVICE_TYPE_ID.PPL401F_DEVICE, versionID);
-            return versionID.ToString().Substring(0, Math.Min(versionID.Length, 8));
+            return versionID.ToString().Substring(0, Math.Min(versionID.Length, PPL401F_SIGN_API_VERSION_LENGTH));
         }
 
         public override string PenID() 
         {
             uint bufferLen = 0;
 
-            StringBuilder penID   = new StringBuilder(10);
-            PPL401F_GetHWPenID(DEVICE_TYPE_ID.PPL401F_DEVICE, penID, 10u, ref bufferLen);
+            StringBuilder penID   = new StringBuilder(PPL401F_SIGN_API_ID_BUFFER_LENGTH);
+            PPL401F_GetHWPenID(DEVICE_TYPE_ID.PPL401F_DEVICE, penID, PPL401F_SIGN_API_ID_BUFFER_LENGTH, ref bufferLen);
             return penID.ToString();
         }
 
         public override string PadID()
         {
-            StringBuilder hwPadID = new StringBuilder(10 + 1);
+            StringBuilder hwPadID = new StringBuilder(PPL401F_SIGN_API_PAD_ID_LENGTH + 1);
             int result = PPL401F_GetHWPadID(DEVICE_TYPE_ID.PPL401F_DEVICE, hwPadID);
-            return hwPadID.ToString().Substring(0, Math.Min(hwPadID.Length, 10));
+            return hwPadID.ToString().Substring(0, Math.Min(hwPadID.Length, PPL401F_SIGN_API_PAD_ID_LENGTH));
         }
 
         public override int GetDeviceConfirmOrCancelKeyStatus()

@@ -514,7 +514,7 @@ namespace MireLio
         {
             StringBuilder version = new StringBuilder();
             PPL500_GetHWVersionID(DEVICE_TYPE_ID.PPL500_DEVICE, version);
-            return version.ToString().Substring(0, Math.Min(version.Length, 8));
+            return version.ToString().Substring(0, Math.Min(version.Length, PPL500_SIGN_API_VERSION_LENGTH));
         }
 
         /// <summary>
@@ -524,8 +524,8 @@ namespace MireLio
         public override string PenID()
         {
             uint pIdLen = 0;
-            StringBuilder tmpBuffer = new StringBuilder(32);
-            PPL500_GetHWPenID(DEVICE_TYPE_ID.PPL500_DEVICE, tmpBuffer, 32, ref pIdLen);
+            StringBuilder tmpBuffer = new StringBuilder(PPL500_SIGN_API_ID_BUFFER_LENGTH);
+            PPL500_GetHWPenID(DEVICE_TYPE_ID.PPL500_DEVICE, tmpBuffer, PPL500_SIGN_API_ID_BUFFER_LENGTH, ref pIdLen);
             return tmpBuffer.ToString();
         }
 
@@ -535,9 +535,9 @@ namespace MireLio
         /// <returns></returns>
         public override string PadID()
         {
-            StringBuilder padID = new StringBuilder(11);
+            StringBuilder padID = new StringBuilder(PPL500_SIGN_API_PAD_ID_LENGTH + 1);
             PPL500_GetHWPadID(DEVICE_TYPE_ID.PPL500_DEVICE, padID);
-            return padID.ToString().Substring(0, Math.Min(padID.Length, 10));
+            return padID.ToString().Substring(0, Math.Min(padID.Length, PPL500_SIGN_API_PAD_ID_LENGTH));
         }
 
         // bShow = false : show boot-logo on left-bottom LCD screen

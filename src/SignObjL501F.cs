@@ -458,22 +458,22 @@ namespace MireLio
         {
             StringBuilder version = new StringBuilder();
             PPL501F_GetHWVersionID(DEVICE_TYPE_ID.PPL501F_DEVICE, version);
-            return version.ToString().Substring(0, Math.Min(version.Length, 8));
+            return version.ToString().Substring(0, Math.Min(version.Length, PPL501F_SIGN_API_VERSION_LENGTH));
         }
 
         public override string PenID()
         {
             uint penLength = 0;
-            StringBuilder penID = new StringBuilder(10);
-            PPL501F_GetHWPenID(DEVICE_TYPE_ID.PPL501F_DEVICE, penID, 10, ref penLength);
+            StringBuilder penID = new StringBuilder(PPL501F_SIGN_API_ID_BUFFER_LENGTH);
+            PPL501F_GetHWPenID(DEVICE_TYPE_ID.PPL501F_DEVICE, penID, PPL501F_SIGN_API_ID_BUFFER_LENGTH, ref penLength);
             return penID.ToString();
         }
 
         public override string PadID()
         {
-            StringBuilder padID = new StringBuilder(11);
+            StringBuilder padID = new StringBuilder(PPL501F_SIGN_API_PAD_ID_LENGTH + 1);
             PPL501F_GetHWPadID(DEVICE_TYPE_ID.PPL501F_DEVICE, padID);
-            return padID.ToString().Substring(0, Math.Min(padID.Length, 10));
+            return padID.ToString().Substring(0, Math.Min(padID.Length, PPL501F_SIGN_API_PAD_ID_LENGTH));
         }
 
         public override int GetDeviceConfirmOrCancelKeyStatus()

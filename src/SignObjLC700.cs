@@ -528,9 +528,9 @@ namespace MireLio
         /// */
         public override string PadID()
         {
-            StringBuilder padID = new StringBuilder(11);
+            StringBuilder padID = new StringBuilder(PPLC700_SIGN_API_PAD_ID_LENGTH + 1);
             PPLC700_GetHWPadID(DEVICE_TYPE_ID.PPLC700_DEVICE, padID);
-            return padID.ToString().Substring(0, Math.Min(padID.Length, 10));
+            return padID.ToString().Substring(0, Math.Min(padID.Length, PPLC700_SIGN_API_PAD_ID_LENGTH));
         }
         /// <summary>
         /// 取得簽名板的確認取消按鈕狀態
