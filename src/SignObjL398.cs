@@ -220,7 +220,7 @@ namespace MireLio
                 s = JsonConvert.SerializeObject(PackList);
                 PackList.Clear();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
             return s;
@@ -230,17 +230,17 @@ namespace MireLio
         {
             String strLog = $@"({R}, {G}, {B})";
             DebugWriter.WriteLog($@"SetPenColor() : enter, RGB = {strLog}");
-            PPL398_SetPenColor(DEVICE_TYPE_ID.PPL398_DEVICE, unchecked((uint)R), unchecked((uint)G), unchecked((uint)B));
+            PPL398_SetPenColor(DEVICE_TYPE_ID.PPL398_DEVICE, (uint)R, (uint)G, (uint)B);
         }
 
         public override void SetPenWidth(int width)
         {
-            PPL398_SetPenWidth(DEVICE_TYPE_ID.PPL398_DEVICE, unchecked((UInt32)width));
+            PPL398_SetPenWidth(DEVICE_TYPE_ID.PPL398_DEVICE, (uint)width);
         }
 
         public override void SetPenStyle(int style)
         {
-            PPL398_SetPenStyle(DEVICE_TYPE_ID.PPL398_DEVICE, unchecked((UInt32)style));
+            PPL398_SetPenStyle(DEVICE_TYPE_ID.PPL398_DEVICE, (uint)style);
         }
 
         public override string SaveDeviceData(string path, int index)
@@ -309,8 +309,7 @@ namespace MireLio
             StringBuilder strImage = new StringBuilder(encodeString);
             StringBuilder strpath = new StringBuilder($@"{Environment.GetFolderPath(Environment.SpecialFolder.Personal)}\{path}");
             g_decodeFilePath = strpath.ToString();
-            uint nType = unchecked((UInt32)type);
-            PPL398_Base64Decode(DEVICE_TYPE_ID.PPL398_DEVICE, nType, strImage, strpath);
+            PPL398_Base64Decode(DEVICE_TYPE_ID.PPL398_DEVICE, (uint)type, strImage, strpath);
 
             //获取点阵信息
             if (type == 6)
@@ -334,7 +333,7 @@ namespace MireLio
                     s = JsonConvert.SerializeObject(PackList);
                     PackList.Clear();
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                 }
                 return s;
@@ -433,14 +432,13 @@ namespace MireLio
                 {
                     nfg = Convert.ToInt32(false);
                 }
-                PPL398_SetSaveCenterImageClip(DEVICE_TYPE_ID.PPL398_DEVICE, nfg, unchecked((UInt32)width), unchecked((UInt32)height));
+                PPL398_SetSaveCenterImageClip(DEVICE_TYPE_ID.PPL398_DEVICE, nfg, (uint)width, (uint)height);
             }
         }
 
         public override string SaveDrawImage(int type, int dpi, String path)
         {
             DebugWriter.WriteLog($"SaveDrawImage() : enter, type={type}");
-            uint nType = unchecked((UInt32)type);
             StringBuilder strpath = new StringBuilder();
             string substr = path.Substring(0, Math.Min(path.Length, 2));
             if ((path.Contains(@":\") == true) || (substr.CompareTo(@"\\") == 0))
@@ -451,7 +449,7 @@ namespace MireLio
             {
                 strpath.Append($@"{Environment.GetFolderPath(Environment.SpecialFolder.Personal)}\{path}");
             }
-            int nResult = PPL398_SaveDrawingImage(DEVICE_TYPE_ID.PPL398_DEVICE, nType, strpath, dpi);
+            int nResult = PPL398_SaveDrawingImage(DEVICE_TYPE_ID.PPL398_DEVICE, (uint)type, strpath, dpi);
             DebugWriter.WriteLog($"SaveDrawImage() : leave with nResult = {nResult}");
             if (nResult == 0)
             {
@@ -485,9 +483,9 @@ namespace MireLio
                     PPL398_PacketsBase64EncodeFree(DEVICE_TYPE_ID.PPL398_DEVICE, iEncodeContent);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string strJsonEventText = JsonConvert.SerializeObject(eventList);
+                JsonConvert.SerializeObject(eventList);
             }
             DebugWriter.WriteLog($"GetInks() : eventList count = {eventList.Count}");
             string strList = JsonConvert.SerializeObject(eventList);
@@ -594,9 +592,9 @@ namespace MireLio
                     PPL398_FreeDrawingVideoBase64Data(DEVICE_TYPE_ID.PPL398_DEVICE, iEncodeContent);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string strJsonEventText = JsonConvert.SerializeObject(eventList);
+                JsonConvert.SerializeObject(eventList);
             }
             DebugWriter.WriteLog($"GetDrawingVideoBase64Data() : eventList count = {eventList.Count}");
             string strList = JsonConvert.SerializeObject(eventList);

@@ -275,7 +275,7 @@ namespace MireLio
             StringBuilder sbPath = new StringBuilder(Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\" + path);
             g_decodeFilePath = sbPath.ToString();
 
-            int result = PPL401F_Base64Decode(DEVICE_TYPE_ID.PPL401F_DEVICE, (uint)type, sbEncodeString, sbPath);
+            PPL401F_Base64Decode(DEVICE_TYPE_ID.PPL401F_DEVICE, (uint)type, sbEncodeString, sbPath);
 
             if (type == 6)
             {
@@ -473,7 +473,7 @@ namespace MireLio
             }
             catch (Exception)
             {
-                string inksJson = JsonConvert.SerializeObject(eventList);
+                JsonConvert.SerializeObject(eventList);
             }
 
             DebugWriter.WriteLog("GetInks() : eventList count = " + eventList.Count);
@@ -487,7 +487,7 @@ namespace MireLio
         public override string VersionID()
         {
             StringBuilder versionID = new StringBuilder();
-            int result = PPL401F_GetHWVersionID(DEVICE_TYPE_ID.PPL401F_DEVICE, versionID);
+            PPL401F_GetHWVersionID(DEVICE_TYPE_ID.PPL401F_DEVICE, versionID);
             return versionID.ToString().Substring(0, Math.Min(versionID.Length, PPL401F_SIGN_API_VERSION_LENGTH));
         }
 
@@ -503,7 +503,7 @@ namespace MireLio
         public override string PadID()
         {
             StringBuilder hwPadID = new StringBuilder(PPL401F_SIGN_API_PAD_ID_LENGTH + 1);
-            int result = PPL401F_GetHWPadID(DEVICE_TYPE_ID.PPL401F_DEVICE, hwPadID);
+            PPL401F_GetHWPadID(DEVICE_TYPE_ID.PPL401F_DEVICE, hwPadID);
             return hwPadID.ToString().Substring(0, Math.Min(hwPadID.Length, PPL401F_SIGN_API_PAD_ID_LENGTH));
         }
 
@@ -581,7 +581,7 @@ namespace MireLio
             }
             catch (Exception)
             {
-                string inksJson = JsonConvert.SerializeObject(eventList);
+                JsonConvert.SerializeObject(eventList);
             }
 
             DebugWriter.WriteLog("GetDrawingVideoBase64Data() : eventList count = " + eventList.Count);
@@ -649,7 +649,7 @@ namespace MireLio
             }
             catch (Exception)
             {
-                string inksJson = JsonConvert.SerializeObject(eventList);
+                JsonConvert.SerializeObject(eventList);
             }
 
             DebugWriter.WriteLog("GetInks() : eventList count = " + eventList.Count);

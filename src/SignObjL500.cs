@@ -496,7 +496,7 @@ namespace MireLio
             catch (Exception)
             {
                 //收集异常数据导致json对象无法正常序列化问题的信息，此处出异常可不处理
-                String exInfo = Newtonsoft.Json.JsonConvert.SerializeObject(eventList);
+                Newtonsoft.Json.JsonConvert.SerializeObject(eventList);
             }
 
             DebugWriter.WriteLog("GetInks() : eventList count = " + eventList.Count.ToString());
@@ -623,7 +623,7 @@ namespace MireLio
             catch (Exception)
             {
                 //收集异常数据导致json对象无法正常序列化问题的信息，此处出异常可不处理
-                String exInfo = Newtonsoft.Json.JsonConvert.SerializeObject(eventList);
+                Newtonsoft.Json.JsonConvert.SerializeObject(eventList);
             }
 
             DebugWriter.WriteLog("GetDrawingVideoBase64Data() : eventList count = " + eventList.Count.ToString());

@@ -190,7 +190,7 @@ namespace MireLio
                 json = JsonConvert.SerializeObject(pointerList);
                 pointerList.Clear();
             }
-            catch (Exception ex){
+            catch (Exception){
             }
             return json;
         }
@@ -271,7 +271,7 @@ namespace MireLio
             StringBuilder encode = new StringBuilder(encodeString);
             StringBuilder saveFilePath = new StringBuilder(Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\" + path);
             g_decodeFilePath = saveFilePath.ToString();
-            int ret = PPL501F_Base64Decode(DEVICE_TYPE_ID.PPL501F_DEVICE, (uint)type, encode, saveFilePath);
+            PPL501F_Base64Decode(DEVICE_TYPE_ID.PPL501F_DEVICE, (uint)type, encode, saveFilePath);
 
             if (type == 6)
             {
@@ -294,7 +294,7 @@ namespace MireLio
                     json = JsonConvert.SerializeObject(inkList);
                     inkList.Clear();
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                 }
                 return json;
@@ -331,7 +331,7 @@ namespace MireLio
             else if (type == HW_GET_AXIS_X) /// get x range
             {
                 tagPPAXIS xRange;
-                int tt = PPL501F_getDeviceInfoPPAXIS(DEVICE_TYPE_ID.PPL501F_DEVICE, type, out xRange);
+                PPL501F_getDeviceInfoPPAXIS(DEVICE_TYPE_ID.PPL501F_DEVICE, type, out xRange);
                 StringBuilder builder = new StringBuilder();
                 builder.AppendFormat("{0},{1}", xRange.axMin, xRange.axMax);
                 return builder.ToString();
@@ -444,14 +444,14 @@ namespace MireLio
                     PPL501F_PacketsBase64EncodeFree(DEVICE_TYPE_ID.PPL501F_DEVICE, encodedContent);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string json = JsonConvert.SerializeObject(eventList);
+                JsonConvert.SerializeObject(eventList);
             }
             DebugWriter.WriteLog("GetInks() : eventList count = " + eventList.Count.ToString());           
-            string json1 = JsonConvert.SerializeObject(eventList);
+            string json = JsonConvert.SerializeObject(eventList);
             eventList.Clear();
-            return json1;
+            return json;
         }
 
         public override string VersionID()
@@ -538,16 +538,16 @@ namespace MireLio
                     PPL501F_FreeDrawingVideoBase64Data(DEVICE_TYPE_ID.PPL501F_DEVICE, encodedContent);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string json = JsonConvert.SerializeObject(eventList);
+                JsonConvert.SerializeObject(eventList);
             }
             
             DebugWriter.WriteLog("GetDrawingVideoBase64Data() : eventList count = " + eventList.Count.ToString());
             
-            string json1 = JsonConvert.SerializeObject(eventList);
+            string json = JsonConvert.SerializeObject(eventList);
             eventList.Clear();
-            return json1;
+            return json;
         }
 
         public override string EnableSaveVideoData(bool bEnable)
@@ -607,14 +607,14 @@ namespace MireLio
                     PPL501F_FreeFPImageBase64Data(DEVICE_TYPE_ID.PPL501F_DEVICE, encodedContent);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string json = JsonConvert.SerializeObject(eventList);
+                JsonConvert.SerializeObject(eventList);
             }
             DebugWriter.WriteLog("GetInks() : eventList count = " + eventList.Count.ToString());
-            string json1 = JsonConvert.SerializeObject(eventList);
+            string json = JsonConvert.SerializeObject(eventList);
             eventList.Clear();
-            return json1;
+            return json;
         }
         #endregion
 
