@@ -196,9 +196,9 @@ namespace MireLio
 
         public override String Encode(int type)
         {
-            IntPtr encodeString = PPE640_PacketsBase64Encode(DEVICE_TYPE_ID.PPE640_DEVICE, type);
-            String str = Marshal.PtrToStringAnsi(encodeString);
-            PPE640_PacketsBase64EncodeFree(DEVICE_TYPE_ID.PPE640_DEVICE, encodeString);
+            IntPtr iEncodeContent = PPE640_PacketsBase64Encode(DEVICE_TYPE_ID.PPE640_DEVICE, type);
+            String str = Marshal.PtrToStringAnsi(iEncodeContent);
+            PPE640_PacketsBase64EncodeFree(DEVICE_TYPE_ID.PPE640_DEVICE, iEncodeContent);
             return str;
         }
 

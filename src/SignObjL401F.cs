@@ -493,10 +493,10 @@ namespace MireLio
 
         public override string PenID() 
         {
-            uint bufferLen = 0;
+            uint idLen = 0;
 
             StringBuilder penID   = new StringBuilder(PPL401F_SIGN_API_ID_BUFFER_LENGTH);
-            PPL401F_GetHWPenID(DEVICE_TYPE_ID.PPL401F_DEVICE, penID, PPL401F_SIGN_API_ID_BUFFER_LENGTH, ref bufferLen);
+            PPL401F_GetHWPenID(DEVICE_TYPE_ID.PPL401F_DEVICE, penID, PPL401F_SIGN_API_ID_BUFFER_LENGTH, ref idLen);
             return penID.ToString();
         }
 

@@ -134,9 +134,9 @@ namespace MireLio
 
         public override bool IsValid()
         {
-            IntPtr hardWareID;
-            PPL501F_getDeviceInfo(DEVICE_TYPE_ID.PPL501F_DEVICE, HW_GET_STATUS, out hardWareID);
-            if (0 == hardWareID.ToInt32())
+            IntPtr stateId;
+            PPL501F_getDeviceInfo(DEVICE_TYPE_ID.PPL501F_DEVICE, HW_GET_STATUS, out stateId);
+            if (0 == stateId.ToInt32())
             {
                 return true;
             }

@@ -310,9 +310,9 @@ namespace MireLio
         public override string Encode(int type)
         {
             IntPtr ptr= PPLC700_PacketsBase64Encode(DEVICE_TYPE_ID.PPLC700_DEVICE, type);
-            string iEncodeContent = Marshal.PtrToStringAnsi(ptr);
+            string encodeString = Marshal.PtrToStringAnsi(ptr);
             PPLC700_PacketsBase64EncodeFree(DEVICE_TYPE_ID.PPLC700_DEVICE, ptr);
-            return iEncodeContent;
+            return encodeString;
         }
         /// <summary>
         /// Decode Sign String
@@ -608,8 +608,8 @@ namespace MireLio
         /// </summary>
         public override string EnableSaveVideoData(bool bEnable)
         {
-            int iEncodeContent = PPLC700_EnableSaveVideoData(DEVICE_TYPE_ID.PPLC700_DEVICE, bEnable);
-            return (iEncodeContent != 0 ? "false" : "true");
+            int result = PPLC700_EnableSaveVideoData(DEVICE_TYPE_ID.PPLC700_DEVICE, bEnable);
+            return (result != 0 ? "false" : "true");
         }
         /// <summary>
         /// 軌跡SVG動態影像 Base64 Encode
@@ -617,9 +617,9 @@ namespace MireLio
         public override string GetSVGImageBase64Data()
         {
             IntPtr ptr = PPLC700_GetSVGImageBase64Data(DEVICE_TYPE_ID.PPLC700_DEVICE);
-            string jsonData = Marshal.PtrToStringAnsi(ptr); // 解析base64
+            string base64Data = Marshal.PtrToStringAnsi(ptr); // 解析base64
             PPLC700_FreeSVGImageBase64Data(DEVICE_TYPE_ID.PPLC700_DEVICE, ptr);
-            return jsonData;
+            return base64Data;
         }
     }
 }
