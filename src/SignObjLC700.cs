@@ -7,7 +7,7 @@ namespace MireLio
 {
     /// <summary>
     /// Parent SignObj's child
-    /// */
+    /// </summary>
     class SignObjLC700 : SignObjInterface
     {
         static string g_decodeFilePath;
@@ -115,7 +115,7 @@ namespace MireLio
                                                                 uint ulVerMargin);
         /// <summary>
         ///   邀簽簡介 AboutBox
-        ///  */
+        /// </summary>
         [DllImport("PPSignToolSDK.dll", CallingConvention = CallingConvention.Cdecl)]
         public static extern void PPLC700_AboutBox();
         /// <summary>
@@ -169,20 +169,16 @@ namespace MireLio
 
         /// <summary>
         /// Initial device
-              
-        ///         
         /// @return fail or seccessed.
-        /// */
+        /// </summary>
         public override bool InitialDevice(int id, IntPtr hWnd,int width,int height)
         {
             return PPLC700_InitialDevice((DEVICE_TYPE_ID)id, hWnd, 0, 0, width, height);
         }
         /// <summary>
         /// valid device
-              
-        ///         
         /// @return fail or seccessed.
-        /// */
+        /// </summary>
         public override bool IsValid()
         {
             IntPtr lpOutput;
@@ -195,10 +191,8 @@ namespace MireLio
         }
         /// <summary>
         /// UninitialDevice
-              
-        ///         
         /// @return fail or seccessed.
-        /// */
+        /// </summary>
         public override bool UninitialDevice()
         {
             if (PPLC700_UnInitialDevice(DEVICE_TYPE_ID.PPLC700_DEVICE) != IntPtr.Zero)
@@ -210,10 +204,8 @@ namespace MireLio
         }
         /// <summary>
         /// Clear
-              
-        ///         
         /// @return void.
-        /// */
+        /// </summary>
         public override void Clear()
         {
             PPLC700_Clear(DEVICE_TYPE_ID.PPLC700_DEVICE);
@@ -221,20 +213,16 @@ namespace MireLio
 
         /// <summary>
         /// Get Sign Cache Packets size
-              
-        ///         
         /// @return Packets size.
-        /// */
+        /// </summary>
         public override int GetSize()
         {
             return PPLC700_GetTotalPacketsNumber(DEVICE_TYPE_ID.PPLC700_DEVICE);
         }
         /// <summary>
         /// Get Sign Cache Packets
-              
-        ///         
         /// @return Packets.
-        /// */
+        /// </summary>
         public override string GetPointer()
         {
             List<Ink> p_InkDts = new List<Ink>();
@@ -273,40 +261,32 @@ namespace MireLio
         }
         /// <summary>
         /// set pen width
-              
-        ///         
         /// @return void.
-        /// */
+        /// </summary>
         public override void SetPenWidth(int width)
         {
             PPLC700_SetPenWidth(DEVICE_TYPE_ID.PPLC700_DEVICE, (uint)width);
         }
         /// <summary>
         /// set pen style
-              
-        ///         
         /// @return void.
-        /// */
+        /// </summary>
         public override void SetPenStyle(int style)
         {
             PPLC700_SetPenStyle(DEVICE_TYPE_ID.PPLC700_DEVICE, (uint)style);
         }
         /// <summary>
         /// set pen color
-              
-        ///         
         /// @return void.
-        /// */
+        /// </summary>
         public override void SetPenColor(int R, int G, int B)
         {
             PPLC700_SetPenColor(DEVICE_TYPE_ID.PPLC700_DEVICE, (uint)R, (uint)G, (uint)B);
         }
         /// <summary>
         /// Encode Sign's Cache Packets 
-        ///      
-        ///         
         /// @return encodeString.
-        /// */
+        /// </summary>
         public override string Encode(int type)
         {
             IntPtr ptr= PPLC700_PacketsBase64Encode(DEVICE_TYPE_ID.PPLC700_DEVICE, type);
@@ -316,10 +296,8 @@ namespace MireLio
         }
         /// <summary>
         /// Decode Sign String
-              
-        ///         
         /// @return decode file path.
-        /// */
+        /// </summary>
         public override string Decode(int type,string encodeString, string path)
         {
             StringBuilder EncodeStr = new StringBuilder(encodeString);
@@ -359,10 +337,8 @@ namespace MireLio
         }
         /// <summary>
         /// Decode decode file path
-              
-        ///         
         /// @return decode file path.
-        /// */
+        /// </summary>
         public override string GetDecodeFilePath()
         {
             return g_decodeFilePath;
@@ -370,10 +346,8 @@ namespace MireLio
 
         /// <summary>
         /// About Sign Info
-              
-        ///         
         /// @return void.
-        /// */
+        /// </summary>
         public override void About()
         {
             PPLC700_AboutBox();
@@ -382,10 +356,8 @@ namespace MireLio
 
         /// <summary>
         /// Get device info
-              
-        ///         
         /// @return deivce info.
-        /// */
+        /// </summary>
         public override string GetDeviceInfo(int type)
         {
             switch (type) {
@@ -441,10 +413,8 @@ namespace MireLio
         }
         /// <summary>
         /// Set Sign Clip area
-              
-        ///         
         /// @return void.
-        /// */
+        /// </summary>
         public override void SetClip(int width,int height)
         {
             if (width < 0 || height < 0)
@@ -460,10 +430,8 @@ namespace MireLio
         }
         /// <summary>
         /// Save image to path with format(type) and resolution(dpi)
-              
-        ///         
         /// @return save path.
-        /// */
+        /// </summary>
         public override string SaveDrawImage(int type, int dpi, string path)
         {
             StringBuilder savepath = new StringBuilder();
@@ -482,11 +450,8 @@ namespace MireLio
         }
         /// <summary>
         /// Save ink Coordinates
-              
-        ///         
-        ///         
         /// @return save path.
-        /// */
+        /// </summary>
         private string lastEncodeContent = "";
         public override string GetInks()
         {
@@ -521,11 +486,8 @@ namespace MireLio
         }
         /// <summary>
         /// Return pad ID
-              
-        ///         
-        ///         
         /// @return PAD ID.
-        /// */
+        /// </summary>
         public override string PadID()
         {
             StringBuilder padID = new StringBuilder(PPLC700_SIGN_API_PAD_ID_LENGTH + 1);
@@ -534,7 +496,7 @@ namespace MireLio
         }
         /// <summary>
         /// 取得簽名板的確認取消按鈕狀態
-        /// */
+        /// </summary>
         public override int GetDeviceConfirmOrCancelKeyStatus()
         {
             int nKeyStatus = PPLC700_GetDeviceConfirmOrCancelKeyStatus(DEVICE_TYPE_ID.PPLC700_DEVICE);
