@@ -427,12 +427,12 @@ namespace MireLio
             }
             else
             {
-                Int32 nfg = Convert.ToInt32(true);
+                Int32 nClip = Convert.ToInt32(true);
                 if ((width == 0) && (height == 0))
                 {
-                    nfg = Convert.ToInt32(false);
+                    nClip = Convert.ToInt32(false);
                 }
-                PPL398_SetSaveCenterImageClip(DEVICE_TYPE_ID.PPL398_DEVICE, nfg, (uint)width, (uint)height);
+                PPL398_SetSaveCenterImageClip(DEVICE_TYPE_ID.PPL398_DEVICE, nClip, (uint)width, (uint)height);
             }
         }
 
